@@ -134,9 +134,9 @@ namespace Plugin
 			client.CookieContainer = cook;
 			RestRequest request;
 			// Builds request for the api
-			request = new RestRequest("/api/Logon?u={username}&p={password}", Method.GET);
-			// The segment names must match the braces in the resource string, or the placeholders
-			// are sent unfilled.
+			request = new RestRequest(Method.GET) { Resource = "/api/Logon?u={username}&p={password}" };
+			// Resource is set after construction, because the constructor moves the query part
+			// into parameters before AddUrlSegment could fill its placeholders.
 			request.AddUrlSegment("username", Username);
 			request.AddUrlSegment("password", Password);
 			// Executes request and parses a response
@@ -192,7 +192,7 @@ namespace Plugin
 			// Resets time on timer.
 			LoginRefreshTimer.Instance.resetTimer();
 			// parent=0 asks for the folders directly under the project.
-			var request = new RestRequest("api/rest/Folder?&p={ProjectId}&parent=0", Method.GET);
+			var request = new RestRequest(Method.GET) { Resource = "api/rest/Folder?&p={ProjectId}&parent=0" };
 			request.AddUrlSegment("ProjectId", projectId.ToString());
 			return errorExecute(request).Items.Cast<JSONobjects.Folder>().ToList();
 		}
@@ -206,7 +206,7 @@ namespace Plugin
 		{
 			// Resets time on timer.
 			LoginRefreshTimer.Instance.resetTimer();
-			var request = new RestRequest("api/rest/Folder?parent={FolderId}&ftype=1", Method.GET);
+			var request = new RestRequest(Method.GET) { Resource = "api/rest/Folder?parent={FolderId}&ftype=1" };
 			request.AddUrlSegment("FolderId", folderId.ToString());
 			return errorExecute(request).Items.Cast<JSONobjects.Folder>().ToList();
 		}
@@ -220,7 +220,7 @@ namespace Plugin
 		{
 			// Resets time on timer.
 			LoginRefreshTimer.Instance.resetTimer();
-			var request = new RestRequest("/api/rest/Document?f={FolderId}", Method.GET);
+			var request = new RestRequest(Method.GET) { Resource = "/api/rest/Document?f={FolderId}" };
 			request.AddUrlSegment("FolderId", folderId.ToString());
 			return errorExecute(request).Items.Cast<JSONobjects.Document>().ToList();
 		}
@@ -235,7 +235,7 @@ namespace Plugin
 		{
 			// Resets time on timer.
 			LoginRefreshTimer.Instance.resetTimer();
-			var request = new RestRequest("/api/rest/Folder?parent={FolderId}", Method.POST);
+			var request = new RestRequest(Method.POST) { Resource = "/api/rest/Folder?parent={FolderId}" };
 			request.AddUrlSegment("FolderId", parentId.ToString());
 
 			// Creates request
@@ -269,7 +269,7 @@ namespace Plugin
 		{
 			// Resets time on timer.
 			LoginRefreshTimer.Instance.resetTimer();
-			var request = new RestRequest("/api/rest/Folder?p={ProjectID}&admin=admin", Method.POST);
+			var request = new RestRequest(Method.POST) { Resource = "/api/rest/Folder?p={ProjectID}&admin=admin" };
 			request.AddUrlSegment("ProjectID", projectID.ToString());
 
 			// Creates application request
@@ -301,7 +301,7 @@ namespace Plugin
 		{
 			// No method is given, so RestSharp sends GET. Unlike the other requests, this one does
 			// not reset the refresh timer.
-			var request = new RestRequest("/api/download/Document?a=PREVIEW&r={DocumentID}");
+			var request = new RestRequest { Resource = "/api/download/Document?a=PREVIEW&r={DocumentID}" };
 			request.AddUrlSegment("DocumentID", documentID.ToString());
 			// Executed asynchronously so it does not interrupt rendering of image 
 			client.ExecuteAsync(request, rrah);
@@ -362,7 +362,7 @@ namespace Plugin
 		{
 			// Resets time on timer.
 			LoginRefreshTimer.Instance.resetTimer();
-			var request = new RestRequest("/api/rest/Document?f={FolderID}", Method.POST);
+			var request = new RestRequest(Method.POST) { Resource = "/api/rest/Document?f={FolderID}" };
 			request.AddUrlSegment("FolderID", parentID.ToString());
 			request.RequestFormat = DataFormat.Json;
 
@@ -405,7 +405,7 @@ namespace Plugin
 		{
 			// Resets time on timer.
 			LoginRefreshTimer.Instance.resetTimer();
-			var request = new RestRequest("/api/rest/LinkedDocument?r={DocumentID}&f={FolderID}&sourcedocument={TargetID}", Method.POST);
+			var request = new RestRequest(Method.POST) { Resource = "/api/rest/LinkedDocument?r={DocumentID}&f={FolderID}&sourcedocument={TargetID}" };
 			// As called from uploadFilesSecondPart, r receives the referenced file and
 			// sourcedocument receives the main drawing.
 			request.AddUrlSegment("DocumentID", TargetID.ToString());
@@ -423,7 +423,7 @@ namespace Plugin
 		{
 			// Resets time on timer.
 			LoginRefreshTimer.Instance.resetTimer();
-			var request = new RestRequest("/api/rest/DocumentStatus?&p={ProjectID}", Method.GET);
+			var request = new RestRequest(Method.GET) { Resource = "/api/rest/DocumentStatus?&p={ProjectID}" };
 			request.AddUrlSegment("ProjectID", projectID.ToString());
 			// Uses the first status the project returns. Throws if the project returns none.
 			return errorExecute(request).Items[0].ID;
@@ -505,7 +505,7 @@ namespace Plugin
 			// Resets time on timer.
 			LoginRefreshTimer.Instance.resetTimer();
 
-			var request = new RestRequest("/api/rest/LinkedDocument?doc={DocumentID}&f={FolderID}&target=true", Method.GET);
+			var request = new RestRequest(Method.GET) { Resource = "/api/rest/LinkedDocument?doc={DocumentID}&f={FolderID}&target=true" };
 			request.AddUrlSegment("DocumentID", DocumentID.ToString());
 			request.AddUrlSegment("FolderID", FolderID.ToString());
 			return errorExecute(request).Items.Cast<JSONobjects.Document>().ToList();
