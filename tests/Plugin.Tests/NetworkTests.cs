@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Reflection;
+using System.Runtime.Serialization;
 using System.Text;
 using System.Threading;
 using Plugin.JSONobjects;
@@ -31,12 +32,34 @@ namespace Plugin.Tests
             // LogonWindow shows "Unauthorized." for a reply that says "Logged off".
             Assert.Contains("Logged off", network.logon(ServiceFixture.Username, "wrong", service.Server, false).Content);
             Assert.False(network.checkIfGarsazaServer("http://127.0.0.1:" + ServiceFixture.FreePort()));
+            Assert.Equal("No response was received from server", Assert.Throws<Exception>(() => network.getProjects()).Message);
 
             Assert.True(network.checkIfGarsazaServer(service.Server));
             IRestResponse response = network.logon(ServiceFixture.Username, ServiceFixture.Password, service.Server, false);
             Assert.DoesNotContain("Logged off", response.Content);
             Assert.StartsWith("GSESSION=", network.getCookie());
             Assert.NotEmpty(network.getProjects());
+        }
+
+        [Fact]
+        public void AnAuthenticateAnswerLogsOff()
+        {
+            // GarsazaModel's constructor holds a WPF message box, which Mono can't load, so the
+            // model is made without it.
+            GarsazaModel model = (GarsazaModel)FormatterServices.GetUninitializedObject(typeof(GarsazaModel));
+            model.loggedOn = true;
+            typeof(GarsazaModel).GetField("instance", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, model);
+            try
+            {
+                // A new client holds no session cookie, so the service answers "Authenticate".
+                network.checkIfGarsazaServer(service.Server);
+                Assert.Equal("Please log on to Galrelor 24/7", Assert.Throws<Exception>(() => network.getProjects()).Message);
+                Assert.False(model.isLoggedOn());
+            }
+            finally
+            {
+                service.LogOn();
+            }
         }
 
         [Fact]

@@ -33,7 +33,14 @@ namespace Plugin.Tests
             // The stand-in prints its address once it listens.
             process.StandardOutput.ReadLine();
             Server = "http://127.0.0.1:" + port;
+            LogOn();
+        }
 
+        /// <summary>
+        /// LogonWindow's part, when the right password is given.
+        /// </summary>
+        public void LogOn()
+        {
             if (!Network.Instance.checkIfGarsazaServer(Server))
                 throw new InvalidOperationException("The stand-in did not answer at " + Server);
             Network.Instance.logon(Username, Password, Server, false);
