@@ -84,17 +84,17 @@ class Service:
         self.sessions[cookie] = {"user": account["Username"], "files": {}}
         return cookie, {"Result": "OK", "Message": "Logged on as " + account["Username"]}
 
-    def get_projects(self, session, query):
+    def get_projects(self, session):
         account = self.accounts[session["user"]]
         return [self.project_item(self.projects[p]) for p in account["Projects"] if p in self.projects]
 
-    def get_folders(self, session, query):
+    def get_folders(self, query):
         parent = int(query.get("parent", "0"))
         if parent == 0:
             return [self.folder_item(f) for f in self.children(int(query["p"]), 0)]
         return [self.folder_item(f) for f in self.children(self.folder(parent)["ProjectID"], parent)]
 
-    def add_folder(self, session, query, body):
+    def add_folder(self, query, body):
         name = (body.get("Name") or "").strip()
         if not name:
             raise Failure("A folder needs a name")
@@ -115,11 +115,11 @@ class Service:
         self.folders[folder["ID"]] = folder
         return [self.folder_item(folder)]
 
-    def get_statuses(self, session, query):
+    def get_statuses(self, query):
         project_id = int(query["p"])
         return [dict(s, ObjectType="DOCUMENTSTATUS") for s in self.statuses if s["ProjectID"] == project_id]
 
-    def get_documents(self, session, query):
+    def get_documents(self, query):
         folder_id = self.folder(int(query["f"]))["ID"]
         return [self.document_item(d) for d in self.documents.values() if d["FolderID"] == folder_id]
 
@@ -140,12 +140,12 @@ class Service:
             stored.append(self.document_item(document))
         return stored
 
-    def link_documents(self, session, query):
+    def link_documents(self, query):
         target, source = self.document(int(query["r"])), self.document(int(query["sourcedocument"]))
         self.links.add((source["ID"], target["ID"]))
         return [self.document_item(target)]
 
-    def get_linked(self, session, query):
+    def get_linked(self, query):
         source = self.document(int(query["doc"]))["ID"]
         return [self.document_item(self.documents[t]) for s, t in sorted(self.links) if s == source and t in self.documents]
 
@@ -241,14 +241,14 @@ class Handler(BaseHTTPRequestHandler):
                 return self.send(404, envelope(result="Error", message="No such document"))
             return self.send(200, preview_png(), "image/png")
         routes = {
-            ("GET", "/api/rest/Project"): lambda: service.get_projects(session, query),
-            ("GET", "/api/rest/Folder"): lambda: service.get_folders(session, query),
-            ("POST", "/api/rest/Folder"): lambda: service.add_folder(session, query, json.loads(body)),
-            ("GET", "/api/rest/DocumentStatus"): lambda: service.get_statuses(session, query),
-            ("GET", "/api/rest/Document"): lambda: service.get_documents(session, query),
+            ("GET", "/api/rest/Project"): lambda: service.get_projects(session),
+            ("GET", "/api/rest/Folder"): lambda: service.get_folders(query),
+            ("POST", "/api/rest/Folder"): lambda: service.add_folder(query, json.loads(body)),
+            ("GET", "/api/rest/DocumentStatus"): lambda: service.get_statuses(query),
+            ("GET", "/api/rest/Document"): lambda: service.get_documents(query),
             ("POST", "/api/rest/Document"): lambda: service.store_documents(session, query, json.loads(body)),
-            ("POST", "/api/rest/LinkedDocument"): lambda: service.link_documents(session, query),
-            ("GET", "/api/rest/LinkedDocument"): lambda: service.get_linked(session, query),
+            ("POST", "/api/rest/LinkedDocument"): lambda: service.link_documents(query),
+            ("GET", "/api/rest/LinkedDocument"): lambda: service.get_linked(query),
         }
         if (method, path) not in routes:
             return self.send(404, envelope(result="Error", message="Not found: " + path))
