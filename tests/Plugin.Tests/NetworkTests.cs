@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Reflection;
-using System.Runtime.Serialization;
 using System.Text;
 using System.Threading;
 using Plugin.JSONobjects;
@@ -44,9 +43,7 @@ namespace Plugin.Tests
         [Fact]
         public void AnAuthenticateAnswerLogsOff()
         {
-            // GarsazaModel's constructor holds a WPF message box, which Mono can't load, so the
-            // model is made without it.
-            GarsazaModel model = (GarsazaModel)FormatterServices.GetUninitializedObject(typeof(GarsazaModel));
+            GarsazaModel model = GarsazaModelTests.ModelWithoutConstructor();
             model.loggedOn = true;
             typeof(GarsazaModel).GetField("instance", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, model);
             try
