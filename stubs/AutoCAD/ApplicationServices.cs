@@ -51,22 +51,10 @@ namespace Autodesk.AutoCAD.ApplicationServices
 {
     public class DocumentCollectionEventArgs : EventArgs
     {
-        public DocumentCollectionEventArgs(Document document)
-        {
-            Document = document;
-        }
-
-        public Document Document { get; }
     }
 
     public class DocumentDestroyedEventArgs : EventArgs
     {
-        public DocumentDestroyedEventArgs(string fileName)
-        {
-            FileName = fileName;
-        }
-
-        public string FileName { get; }
     }
 
     public delegate void DocumentCollectionEventHandler(object sender, DocumentCollectionEventArgs e);
@@ -89,7 +77,7 @@ namespace Autodesk.AutoCAD.ApplicationServices
         public Document Open(string fileName, bool forReadOnly)
         {
             Document document = new Document(Path.GetFullPath(fileName), File.ReadAllBytes(fileName));
-            DocumentCreated?.Invoke(this, new DocumentCollectionEventArgs(document));
+            DocumentCreated?.Invoke(this, new DocumentCollectionEventArgs());
             return document;
         }
     }
