@@ -3,6 +3,7 @@
 // Idle and the application menu's Opening, prints what the plug-in added, then runs the commands
 // read from standard input.
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
 using Autodesk.AutoCAD.ApplicationServices.Core;
@@ -28,16 +29,17 @@ static class Program
         foreach (ApplicationMenuItem menu in ComponentManager.ApplicationMenu.MenuContent.Items.OfType<ApplicationMenuItem>())
             Console.WriteLine("Menu: " + menu.Text + ": " + string.Join(", ", menu.Items.Select(item => item.Text)));
 
-        MethodInfo[] commands = typeof(ExtApp).GetMethods(BindingFlags.Public | BindingFlags.Static)
-            .Where(method => method.GetCustomAttribute<CommandMethodAttribute>() != null).ToArray();
+        Dictionary<string, MethodInfo> commands = typeof(ExtApp).GetMethods(BindingFlags.Public | BindingFlags.Static)
+            .Where(method => method.GetCustomAttribute<CommandMethodAttribute>() != null)
+            .ToDictionary(method => method.GetCustomAttribute<CommandMethodAttribute>().GlobalName, StringComparer.OrdinalIgnoreCase);
         string line;
         while ((line = Console.ReadLine()) != null)
         {
-            MethodInfo command = commands.FirstOrDefault(method => string.Equals(method.GetCustomAttribute<CommandMethodAttribute>().GlobalName, line.Trim(), StringComparison.OrdinalIgnoreCase));
-            if (command == null)
-                Console.WriteLine("Unknown command: " + line);
-            else
+            MethodInfo command;
+            if (commands.TryGetValue(line.Trim(), out command))
                 command.Invoke(null, null);
+            else
+                Console.WriteLine("Unknown command: " + line);
         }
         plugin.Terminate();
     }

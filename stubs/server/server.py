@@ -80,9 +80,9 @@ class Service:
         cookie = secrets.token_hex(16)
         account = self.accounts.get(query.get("u", ""))
         if account is None or account["Password"] != query.get("p"):
-            return cookie, {"Result": "Authenticate", "Message": "Logged off: wrong user name or password"}
+            return cookie, envelope(result="Authenticate", message="Logged off: wrong user name or password")
         self.sessions[cookie] = {"user": account["Username"], "files": {}}
-        return cookie, {"Result": "OK", "Message": "Logged on as " + account["Username"]}
+        return cookie, envelope(message="Logged on as " + account["Username"])
 
     def get_projects(self, session):
         account = self.accounts[session["user"]]
@@ -214,7 +214,7 @@ class Handler(BaseHTTPRequestHandler):
                 return self.send(200, envelope(message="Logged off"))
             if path == "/api/Logon":
                 new_cookie, answer = service.logon(query)
-                return self.send(200, envelope(result=answer["Result"], message=answer["Message"]), cookie=new_cookie)
+                return self.send(200, answer, cookie=new_cookie)
             session = service.sessions.get(cookie)
             if session is None:
                 return self.send(200, envelope(result="Authenticate", message="Please log on to Galrelor 24/7"))
