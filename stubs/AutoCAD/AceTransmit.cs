@@ -9,8 +9,8 @@ using System.Runtime.InteropServices;
 namespace AceTransmit
 {
     /// <summary>
-    /// Carries the CLSID that the plug-in creates it from, so that it can be registered where COM
-    /// exists.
+    /// Carries the CLSID that the plug-in creates it from; the README's Example section registers
+    /// it on Windows.
     /// </summary>
     [ComVisible(true)]
     [Guid("4687F338-59AB-48AA-9167-4B4972BFBBF3")]
