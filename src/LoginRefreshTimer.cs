@@ -43,15 +43,19 @@ namespace Plugin
         }
 
         /// <summary>
-        /// Call only after init, as timer is null before.
+        /// Call only after init, as timer is null before. Waits for a refresh in progress, so none
+        /// runs on with cleared credentials or into the disposed timer.
         /// </summary>
         public void stop()
         {
-            timer.Dispose();
-            Username = null;
-            Password = null;
-            Server = null;
-            proxyChecked = false;
+            lock (this)
+            {
+                timer.Dispose();
+                Username = null;
+                Password = null;
+                Server = null;
+                proxyChecked = false;
+            }
         }
 
         public void resetTimer()
@@ -61,10 +65,25 @@ namespace Plugin
 
         private void callBack()
         {
-            Network.Instance.logon(Username, Password, Server, proxyChecked);
-            // Rearmed after logon returns, so runs never overlap and the gap is measured from the
-            // end of each logon.
-            this.timer.Change(time, -1);
+            lock (this)
+            {
+                // A run that was already due when stop disposed the timer finds the credentials
+                // cleared.
+                if (Server == null)
+                    return;
+                try
+                {
+                    Network.Instance.logon(Username, Password, Server, proxyChecked);
+                }
+                catch (System.Exception)
+                {
+                    // A refresh that fails, e.g. while the network is down, is tried again at the next
+                    // interval.
+                }
+                // Rearmed after logon returns, so runs never overlap and the gap is measured from the
+                // end of each logon.
+                this.timer.Change(time, -1);
+            }
         }
     }
 }

@@ -2,9 +2,12 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Net;
+using System.Net.Sockets;
 using System.Reflection;
 using System.Text;
 using System.Threading;
+using System.Threading.Tasks;
 using Plugin.JSONobjects;
 using RestSharp;
 using Xunit;
@@ -145,15 +148,21 @@ namespace Plugin.Tests
             File.Delete(target);
         }
 
+        static readonly FieldInfo time = typeof(LoginRefreshTimer).GetField("time", BindingFlags.NonPublic | BindingFlags.Static);
+        static readonly FieldInfo refreshServer = typeof(LoginRefreshTimer).GetField("Server", BindingFlags.NonPublic | BindingFlags.Instance);
+
         [Fact]
         public void KeepAlive()
         {
-            FieldInfo time = typeof(LoginRefreshTimer).GetField("time", BindingFlags.NonPublic | BindingFlags.Static);
             string before = network.getCookie();
             time.SetValue(null, 200);
+            // While the service can't be reached, each refresh fails and the next is still due.
+            refreshServer.SetValue(LoginRefreshTimer.Instance, "http://127.0.0.1:" + ServiceFixture.FreePort());
             LoginRefreshTimer.Instance.resetTimer();
             try
             {
+                Thread.Sleep(1000);
+                refreshServer.SetValue(LoginRefreshTimer.Instance, service.Server);
                 for (int waited = 0; network.getCookie() == before && waited < 10000; waited += 100)
                     Thread.Sleep(100);
             }
@@ -164,6 +173,34 @@ namespace Plugin.Tests
             }
             Assert.NotEqual(before, network.getCookie());
             Assert.NotEmpty(network.getProjects());
+        }
+
+        [Fact]
+        public void LogOffWhileTheSessionIsRefreshed()
+        {
+            TcpListener slowService = new TcpListener(IPAddress.Loopback, 0);
+            slowService.Start();
+            refreshServer.SetValue(LoginRefreshTimer.Instance, "http://127.0.0.1:" + ((IPEndPoint)slowService.LocalEndpoint).Port);
+            time.SetValue(null, 50);
+            try
+            {
+                LoginRefreshTimer.Instance.resetTimer();
+                using (TcpClient refresh = slowService.AcceptTcpClient())
+                {
+                    bool answered = false;
+                    Task answer = Task.Delay(500).ContinueWith(_ => { answered = true; refresh.Close(); });
+                    GarsazaModelTests.ModelWithoutConstructor().logOff();
+                    // The refresh ended before the timer was disposed, so it did not run on into it.
+                    Assert.True(answered);
+                    answer.Wait();
+                }
+            }
+            finally
+            {
+                slowService.Stop();
+                time.SetValue(null, 15 * 60 * 1000);
+                service.LogOn();
+            }
         }
     }
 }
