@@ -71,8 +71,9 @@ namespace Plugin
 
         private void Completed(object sender, AsyncCompletedEventArgs e)
         {
-            // On cancel, every target file is deleted, including ones already finished.
-            if (e.Cancelled)
+            // On cancel or a failed download, every target file is deleted, including ones
+            // already finished.
+            if (e.Cancelled || e.Error != null)
             {
                 foreach (String i in keys)
                 {
@@ -81,6 +82,12 @@ namespace Plugin
                         File.Delete(file);
                 }
                 this.exit = true;
+                // The cancel button closes the window itself; a failure is shown and ends the run.
+                if (e.Error != null)
+                {
+                    MessageBox.Show(e.Error.Message, "Error", MessageBoxButton.OK);
+                    this.Close();
+                }
                 return;
             }
             index++;
@@ -109,8 +116,12 @@ namespace Plugin
             return full;
         }
 
+        /// <summary>
+        /// Closing the window, also from its title bar, cancels the download in progress.
+        /// </summary>
         private void Window_Closing(object sender, CancelEventArgs e)
         {
+            this.webClient.CancelAsync();
             this.exit = true;
         }
 

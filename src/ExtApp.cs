@@ -222,9 +222,9 @@ namespace Plugin
 
             if (qatbs != null)
             {
-                // Sampled once when the button is built; the upload entry's enabled state does not
-                // follow later document changes.
-                bool ActiveDocument = Autodesk.AutoCAD.ApplicationServices.Core.Application.DocumentManager.MdiActiveDocument != null;
+                // Asked each time the ribbon checks the upload entry, so its enabled state follows
+                // drawings opened or closed later.
+                Func<bool> ActiveDocument = () => Autodesk.AutoCAD.ApplicationServices.Core.Application.DocumentManager.MdiActiveDocument != null;
 
                 RibbonSplitButton rsb = new RibbonSplitButton();
                 rsb.Image = GetIcon(smallGarsaza);
@@ -249,7 +249,7 @@ namespace Plugin
                 rbupl.Id = "Upload";
                 rbupl.Text = "Upload...";
                 rbupl.LargeImage = GetIcon(smallUpload);
-                // The only entry built with the active-document flag as its executable state.
+                // The only entry built with the active-document check as its executable state.
                 rbupl.CommandHandler = new AutoCADCommandHandler(garsazaUpload, ActiveDocument);
                 rsb.Items.Add(rbupl);
 
@@ -292,11 +292,11 @@ namespace Plugin
             var folderLocation = Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location) + @"\" + ico;
             if (File.Exists(folderLocation))
             {
-                // The default cache option, BitmapCacheOption.Default, decodes on demand, so the
-                // frame is read after this stream is disposed.
+                // BitmapCacheOption.OnLoad decodes the frame now, as the stream is disposed before
+                // the icon is drawn.
                 using (Stream stream = new FileStream(folderLocation, FileMode.Open, FileAccess.Read, FileShare.Read))
                 {
-                    IconBitmapDecoder bitmapDecoder = new IconBitmapDecoder(stream, BitmapCreateOptions.PreservePixelFormat, BitmapCacheOption.Default);
+                    IconBitmapDecoder bitmapDecoder = new IconBitmapDecoder(stream, BitmapCreateOptions.PreservePixelFormat, BitmapCacheOption.OnLoad);
                     ImageSource icon = bitmapDecoder.Frames[0];
                     return icon;
                 }
@@ -484,6 +484,7 @@ namespace Plugin
             if (Directory.GetFiles(temporaryDirectory).Length == 0)
             {
                 System.Windows.MessageBox.Show("No upload files were selected", "Error", System.Windows.MessageBoxButton.OK);
+                Directory.Delete(temporaryDirectory, true);
                 return;
             }
 
@@ -491,6 +492,7 @@ namespace Plugin
             Autodesk.AutoCAD.ApplicationServices.Core.Application.ShowModalWindow(uploadWindow);
             if (uploadWindow.exit)
             {
+                Directory.Delete(temporaryDirectory, true);
                 return;
             }
             string newFile = uploadWindow.newFileName;
@@ -508,6 +510,7 @@ namespace Plugin
             catch (System.Exception e)
             {
                 System.Windows.MessageBox.Show(e.Message, "Error", System.Windows.MessageBoxButton.OK);
+                Directory.Delete(temporaryDirectory, true);
                 return;
             }
             if (overwrite.Count != 0)
@@ -560,9 +563,9 @@ namespace Plugin
     public class AutoCADCommandHandler : ICommand
     {
         private Action command;
-        private bool executable;
+        private Func<bool> executable;
 
-        public AutoCADCommandHandler(Action command, bool executable=true)
+        public AutoCADCommandHandler(Action command, Func<bool> executable=null)
         {
             this.command = command;
             this.executable = executable;
@@ -570,11 +573,15 @@ namespace Plugin
         #region ICommand Members
 
         /// <summary>
-        /// Never raised, because executable is fixed when the handler is built.
+        /// Raised whenever WPF suggests its commands be asked again, so executable is read anew.
         /// </summary>
-        public event EventHandler CanExecuteChanged;
+        public event EventHandler CanExecuteChanged
+        {
+            add { CommandManager.RequerySuggested += value; }
+            remove { CommandManager.RequerySuggested -= value; }
+        }
 
-        public bool CanExecute(object parameter) { return executable; }
+        public bool CanExecute(object parameter) { return executable == null || executable(); }
 
         public void Execute(object parameter) { command(); }
         #endregion

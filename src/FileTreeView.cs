@@ -49,20 +49,20 @@ namespace Plugin
 
         private void imageCallback(RestSharp.IRestResponse response)
         {
-            // The response may arrive after the pointer has moved on; a stale preview is then
-            // dropped.
-            if (temp == null)
-                return;
-            if (!temp.IsMouseOver)
-                return;
-            
             if (response.StatusCode != HttpStatusCode.OK)
                 return;
 
-            // The callback may run off the UI thread, so the tooltip is built through the
-            // dispatcher.
+            // The callback may run off the UI thread, so the hovered item is read and the tooltip
+            // built through the dispatcher.
             this.Dispatcher.Invoke(() =>
             {
+                // The response may arrive after the pointer has moved on; a stale preview is then
+                // dropped.
+                if (temp == null)
+                    return;
+                if (!temp.IsMouseOver)
+                    return;
+
                 try
                 {
                     if (response != null)
@@ -97,11 +97,11 @@ namespace Plugin
 
         private void FileTreeView_SelectedItemChanged(object sender, RoutedPropertyChangedEventArgs<object> e)
         {
-            if (this.SelectedItem != null)
-            {
-                garsaza.IsEnabled = true;
-                ok.IsEnabled = true;
-            }
+            // Only the folder's own files, the items directly under the tree, have an entry in
+            // fileTable; a linked child is listed with its drawing and can't be chosen by itself.
+            bool listed = this.SelectedItem != null && ((TreeViewItem)this.SelectedItem).Parent == this;
+            garsaza.IsEnabled = listed;
+            ok.IsEnabled = listed;
         }
 
         public void getFiles(int folderId)
@@ -120,7 +120,7 @@ namespace Plugin
                 foreach (Document d in files)
                 {
                     string documentName = d.Name;
-                    if (documentName.EndsWith(".dwg"))
+                    if (documentName.EndsWith(".dwg", StringComparison.OrdinalIgnoreCase))
                     {
                         TreeViewItem child = new TreeViewItem();
                         child.Header = new IconLabel(documentName, ".dwg");
@@ -151,11 +151,11 @@ namespace Plugin
                 foreach (Document d in files)
                 {
                     string documentName = d.Name;
-                    if (documentName.EndsWith(".dwg"))
+                    if (documentName.EndsWith(".dwg", StringComparison.OrdinalIgnoreCase))
                     {
                         TreeViewItem child = new TreeViewItem();
-                        // Linked children have no entry in fileTable, so hovering or selecting
-                        // them finds no key there.
+                        // Linked children have no entry in fileTable, so selecting one leaves the
+                        // buttons disabled.
                         child.Header = new IconLabel(documentName, "link");
                         parent.Items.Add(child);
                     }

@@ -73,8 +73,8 @@ namespace Plugin
                 return;
             }
             // An empty file with the extension is created so Windows returns the icon associated
-            // with that type.
-            string path = Path.Combine(System.IO.Path.GetTempPath(), System.IO.Path.GetTempFileName()) + extension;
+            // with that type. A random name creates no file of its own, so none is left behind.
+            string path = Path.Combine(System.IO.Path.GetTempPath(), System.IO.Path.GetRandomFileName()) + extension;
 
             FileStream fs = File.Create(path);
 

@@ -341,9 +341,8 @@ namespace Plugin
 			{
 				if (newNames.Contains(doc.Name.ToLower()))
 				{
-					// Add throws if the folder holds two documents whose names differ only in
-					// case.
-					overwrites.Add(doc.Name.ToLower(), doc.ID);
+					// Of two documents with the same name, in any case, the last is overwritten.
+					overwrites[doc.Name.ToLower()] = doc.ID;
 				}
 			}
 			return overwrites;

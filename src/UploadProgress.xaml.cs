@@ -74,6 +74,14 @@ namespace Plugin
             // finish stops a late completion from running the linking step twice.
             if (finish || e.Cancelled)
                 return;
+            // A file that failed to send ends the run; nothing is linked.
+            if (e.Error != null)
+            {
+                MessageBox.Show(e.Error.Message, "Error", MessageBoxButton.OK);
+                this.exit = true;
+                this.Close();
+                return;
+            }
 
             // Files are sent one at a time; each completion starts the next.
             index++;
@@ -102,8 +110,13 @@ namespace Plugin
         }
 
 
+        /// <summary>
+        /// Closing the window, also from its title bar, cancels the file being sent, so no later
+        /// file is sent or linked.
+        /// </summary>
         private void Window_Closing(object sender, CancelEventArgs e)
         {
+            this.webClient.CancelAsync();
             this.exit = true;
         }
 

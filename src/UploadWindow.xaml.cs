@@ -51,10 +51,15 @@ namespace Plugin {
         #region UploadWindow events
 
         private void TreeView1_SelectedItemChanged(object sender, RoutedPropertyChangedEventArgs<object> e) {
+            // The new-folder placeholder is a plain TreeViewItem, and once it is removed no item
+            // may be selected: neither is a folder to save into or add to.
+            DirectoryNode selected = TreeView1.SelectedItem as DirectoryNode;
+            if (selected == null) {
+                NewFolder.IsEnabled = false;
+                Save.IsEnabled = false;
+                return;
+            }
             Mouse.OverrideCursor = Cursors.Wait;
-            // The cast assumes every top-level and nested tree item is a DirectoryNode; the
-            // temporary new-folder item is a plain TreeViewItem and would fail here if selected.
-            DirectoryNode selected = (DirectoryNode)TreeView1.SelectedItem;
 
             NewFolder.IsEnabled = selected.addSubFolder;
             // Saving needs both add and edit_own; the file list is disabled with it, so picking an
@@ -72,13 +77,12 @@ namespace Plugin {
                     fileTable.Clear();
 
                     foreach (Document document in filesList) {
-                        // Only .dwg documents are shown; the match is case-sensitive, so ".DWG"
-                        // names are skipped.
-                        if (document.Name.EndsWith(".dwg")) {
+                        // Only .dwg documents are shown, ".DWG" names too.
+                        if (document.Name.EndsWith(".dwg", StringComparison.OrdinalIgnoreCase)) {
                             ListView1.Items.Add(new IconLabel(document.Name, ".dwg"));
-                            // Hashtable.Add throws on a duplicate key, so two documents with the
-                            // same name end the loop through the catch below.
-                            fileTable.Add(document.Name, new string[] { document.ID.ToString(), document.FolderID.ToString(), document.DocumentID.ToString() });
+                            // Two documents with the same name are both listed; the table keeps
+                            // the last.
+                            fileTable[document.Name] = new string[] { document.ID.ToString(), document.FolderID.ToString(), document.DocumentID.ToString() };
                         }
                     }
 
@@ -155,9 +159,11 @@ namespace Plugin {
             Mouse.OverrideCursor = Cursors.Wait;
 
             bool exists = false;
-            foreach (TreeViewItem subFolder in parent.Items) {
+            // Items also hold the placeholder and, under a folder whose children could not be
+            // listed, the "dummy" string; only folders are compared.
+            foreach (object subFolder in parent.Items) {
                 // Check for existing folders with the same name
-                if (subFolder != child) {
+                if (subFolder is DirectoryNode) {
                     // Names are compared ignoring case, so "Plans" and "plans" count as the same
                     // folder.
                     if (String.Equals(((DirectoryNode)subFolder).label.getText(), tb.Text, StringComparison.OrdinalIgnoreCase)) {

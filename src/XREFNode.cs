@@ -114,10 +114,10 @@ namespace Plugin {
         public void addTransmittalFile(TransmittalFile tf) {
             this.tf = tf;
 
-            // Non-root dependents start checked only if they are .dwg files; other references such
-            // as images start unchecked.
+            // Non-root dependents start checked only if they are .dwg files, in any case; other
+            // references such as images start unchecked.
             if (!isRoot) {
-                if (!tf.sourcePath.EndsWith(".dwg")) {
+                if (!tf.sourcePath.EndsWith(".dwg", StringComparison.OrdinalIgnoreCase)) {
                     cb.IsChecked = false;
                     this.tf.includeInTransmittal = 0;
                 } else {
@@ -144,7 +144,8 @@ namespace Plugin {
                             tempNode.setLabel(System.IO.Path.GetFileName(tf.getDependent(j).sourcePath) + " (" + getFileSize(tf.getDependent(j)) + ")", tf.getDependent(j).sourcePath);
                         }
                         catch {
-                            tempNode.setLabel(System.IO.Path.GetFileName(tf.getDependent(j).sourcePath) + " (" + getFileSize(tf.getDependent(j)) + ")", tf.getDependent(j).sourcePath);
+                            // Without an icon the name is shown as plain text, as for an empty path.
+                            tempNode.cb.Content = System.IO.Path.GetFileName(tf.getDependent(j).sourcePath) + " (" + getFileSize(tf.getDependent(j)) + ")";
                         }
                     } else {
                         // With an empty path there is no extension for an icon, so plain text is
