@@ -50,8 +50,12 @@ namespace Plugin
 		// Event changing the middle frame, so its contents changes to be folders or files inside the selected folder/project
 		private void TreeView1_SelectedItemChanged(object sender, RoutedPropertyChangedEventArgs<object> e)
 		{
+			// The "dummy" item of a node whose folders could not be listed, or no selection, is no
+			// folder to list.
+			DirectoryNode ss = TreeView1.SelectedItem as DirectoryNode;
+			if (ss == null)
+				return;
 			Mouse.OverrideCursor = Cursors.Wait;
-			DirectoryNode ss = (DirectoryNode)TreeView1.SelectedItem;
 			// Project nodes sit directly under the TreeView. Selecting one clears the file list
 			// instead of fetching files.
 			if (ss.Parent is TreeView)
