@@ -55,7 +55,7 @@ namespace Plugin
 		{
 			Mouse.OverrideCursor = Cursors.Wait;
 			string Server = this.Server.Text;
-			// Appends https:// in front if not http:// og https://
+			// Appends https:// in front if not http:// or https://
 			if (!Server.StartsWith("https://") && !Server.StartsWith("http://"))
 			{
 				// A bare host name defaults to HTTPS.
@@ -71,14 +71,14 @@ namespace Plugin
 			}
 			try
 			{
-				IRestResponse z = Network.Instance.logon(this.Username.Text, this.Password.Password, Server, this.ProxyCheckBox.IsChecked == true);
+				IRestResponse response = Network.Instance.logon(this.Username.Text, this.Password.Password, Server, this.ProxyCheckBox.IsChecked == true);
 				// logon already throws on an empty body or a non-OK status, so a "Logged off"
 				// reply is how rejected credentials show up here.
-				if (z.Content.Contains("Logged off"))
+				if (response.Content.Contains("Logged off"))
 				{
 					this.ErrorMessageLabel.Content = "Unauthorized.";
 				}
-				else if (z.StatusCode == HttpStatusCode.OK)
+				else if (response.StatusCode == HttpStatusCode.OK)
 				{
 					// Logs on
 					GarsazaModel.Instance.loggedOn = true;
@@ -96,7 +96,7 @@ namespace Plugin
 				}
 				else
 				{
-					this.ErrorMessageLabel.Content = z.StatusDescription;
+					this.ErrorMessageLabel.Content = response.StatusDescription;
 				}
 			}
 			catch (Exception ex)

@@ -100,8 +100,7 @@ namespace Plugin
 			// A fresh client with an empty cookie jar drops any session cookie held by the
 			// previous client.
 			client = new RestClient(Server);
-			CookieContainer cook = new CookieContainer();
-			client.CookieContainer = cook;
+			client.CookieContainer = new CookieContainer();
 			RestRequest request;
 			// Check if server responds with 'Logged off' if we logged off
 			request = new RestRequest("/api/Logoff", Method.GET);
@@ -130,8 +129,7 @@ namespace Plugin
 				WebRequest.DefaultWebProxy = null;
 			}
 			client = new RestClient(Server);
-			CookieContainer cook = new CookieContainer();
-			client.CookieContainer = cook;
+			client.CookieContainer = new CookieContainer();
 			RestRequest request;
 			// Builds request for the api
 			request = new RestRequest(Method.GET) { Resource = "/api/Logon?u={username}&p={password}" };
@@ -140,23 +138,23 @@ namespace Plugin
 			request.AddUrlSegment("username", Username);
 			request.AddUrlSegment("password", Password);
 			// Executes request and parses a response
-			IRestResponse z = client.Execute(request);
+			IRestResponse response = client.Execute(request);
 
 			// Empty content is returned if an unsuccessful login occurs
-			if (z.Content == "")
+			if (response.Content == "")
 			{
 				throw new Exception("No response was received from server");
 			}
-			if (z.StatusCode != HttpStatusCode.OK)
+			if (response.StatusCode != HttpStatusCode.OK)
 			{
-				throw new Exception(z.StatusDescription);
+				throw new Exception(response.StatusDescription);
 			}
 			// Save the cookie when login is successful
-			CookieCollection CookieContainer = client.CookieContainer.GetCookies(new Uri(Server + "/api/"));
+			CookieCollection cookies = client.CookieContainer.GetCookies(new Uri(Server + "/api/"));
 			// Only the first cookie set for the /api/ path is kept. The CookieCollection indexer
 			// throws if the server set none.
-			cookie = CookieContainer[0].ToString();
-			return z;
+			cookie = cookies[0].ToString();
+			return response;
 		}
 
 		/// <summary>
@@ -293,18 +291,18 @@ namespace Plugin
 		}
 
 		/// <summary>
-		/// Gets png document of a file and executes function rrah when finished
+		/// Gets png document of a file and executes function responseHandler when finished
 		/// </summary>
 		/// <param name="documentID"></param>
-		/// <param name="rrah"></param>
-		public void getDocumentPreview(int documentID, Action<IRestResponse> rrah)
+		/// <param name="responseHandler"></param>
+		public void getDocumentPreview(int documentID, Action<IRestResponse> responseHandler)
 		{
 			// No method is given, so RestSharp sends GET. Unlike the other requests, this one does
 			// not reset the refresh timer.
 			var request = new RestRequest { Resource = "/api/download/Document?a=PREVIEW&r={DocumentID}" };
 			request.AddUrlSegment("DocumentID", documentID.ToString());
 			// Executed asynchronously so it does not interrupt rendering of image 
-			client.ExecuteAsync(request, rrah);
+			client.ExecuteAsync(request, responseHandler);
 		}
 
 		/// <summary>
@@ -404,12 +402,12 @@ namespace Plugin
 		{
 			// Resets time on timer.
 			LoginRefreshTimer.Instance.resetTimer();
-			var request = new RestRequest(Method.POST) { Resource = "/api/rest/LinkedDocument?r={DocumentID}&f={FolderID}&sourcedocument={TargetID}" };
+			var request = new RestRequest(Method.POST) { Resource = "/api/rest/LinkedDocument?r={TargetID}&f={FolderID}&sourcedocument={DocumentID}" };
 			// As called from uploadFilesSecondPart, r receives the referenced file and
 			// sourcedocument receives the main drawing.
-			request.AddUrlSegment("DocumentID", TargetID.ToString());
+			request.AddUrlSegment("TargetID", TargetID.ToString());
 			request.AddUrlSegment("FolderID", FolderID.ToString());
-			request.AddUrlSegment("TargetID", DocumentID.ToString());
+			request.AddUrlSegment("DocumentID", DocumentID.ToString());
 			return errorExecute(request);
 		}
 
@@ -478,7 +476,7 @@ namespace Plugin
 				XRefIds.Add(fileName, resultID);
 			}
 			// Links all other files as related docs to the main file
-			int MainIDReplaced = XRefIds[mainFileName];
+			int mainDocumentID = XRefIds[mainFileName];
 			// The second pass starts only after every file has an ID, because linking needs both
 			// documents on the server.
 			foreach (string file in Directory.GetFiles(tempFolder))
@@ -488,7 +486,7 @@ namespace Plugin
 				{
 					// Each referenced file is linked to the main drawing only, never to the other
 					// referenced files.
-					this.linkDocuments(MainIDReplaced, parentID, XRefIds[Path.GetFileName(file)]);
+					this.linkDocuments(mainDocumentID, parentID, XRefIds[fileName]);
 				}
 			}
 		}
