@@ -136,9 +136,9 @@ namespace Plugin
                         // The stored password is kept encrypted in the profile and decrypted here;
                         // if decryption throws, the constructor resets all settings to defaults.
                         server = settingsSection.ReadProperty("Server", @"https://my.cloudshare.example") as string;
-                        string pcs = settingsSection.ReadProperty("proxyChecked", "False") as string;
+                        string proxyCheckedText = settingsSection.ReadProperty("proxyChecked", "False") as string;
                         // Any stored value other than exactly "True" reads as false.
-                        proxyChecked = (pcs.Equals("True")) ? true : false;
+                        proxyChecked = proxyCheckedText.Equals("True");
                         saved = true;
                     }
                 }

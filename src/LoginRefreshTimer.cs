@@ -38,8 +38,8 @@ namespace Plugin
             this.Password = Password;
             this.Server = Server;
             this.proxyChecked = proxyChecked;
-            // A period of -1 fires once; each callback rearms the timer itself.
-            timer = new Timer((_) => { callBack(); }, null, time, -1);
+            // An infinite period fires once; each callback rearms the timer itself.
+            timer = new Timer((_) => { callBack(); }, null, time, Timeout.Infinite);
         }
 
         /// <summary>
@@ -60,7 +60,7 @@ namespace Plugin
 
         public void resetTimer()
         {
-            timer.Change(time, -1);
+            timer.Change(time, Timeout.Infinite);
         }
 
         private void callBack()
@@ -82,7 +82,7 @@ namespace Plugin
                 }
                 // Rearmed after logon returns, so runs never overlap and the gap is measured from the
                 // end of each logon.
-                this.timer.Change(time, -1);
+                this.timer.Change(time, Timeout.Infinite);
             }
         }
     }
