@@ -17,7 +17,7 @@ namespace Plugin
     /// </summary>
     public partial class CreateUploadWindow : Window
     {
-        private TransmittalOperation to;
+        private TransmittalOperation transmittalOperation;
         public string fileName;
         public string tempDirectory;
         public bool exit;
@@ -35,11 +35,10 @@ namespace Plugin
         /// </summary>
         private void Window_Loaded(object sender, RoutedEventArgs e)
         {
-            this.to = null;
-            Type typeVar = Type.GetTypeFromCLSID(new Guid("4687F338-59AB-48AA-9167-4B4972BFBBF3"));
-            this.to = (TransmittalOperation)Activator.CreateInstance(typeVar);
+            Type transmittalOperationType = Type.GetTypeFromCLSID(new Guid("4687F338-59AB-48AA-9167-4B4972BFBBF3"));
+            this.transmittalOperation = (TransmittalOperation)Activator.CreateInstance(transmittalOperationType);
             
-            TransmittalInfo ti = this.to.getTransmittalInfoInterface();
+            TransmittalInfo ti = this.transmittalOperation.getTransmittalInfoInterface();
             // Every reference kind is included, so the package holds the drawing and everything it
             // points at.
             ti.includeXrefDwg = 1;
@@ -65,9 +64,9 @@ namespace Plugin
                 currentFile = this.savedName;
             this.fileName = Path.GetFileName(currentFile);
             // Zero means the drawing was added; on any other result the tree stays empty.
-            if (to.addDrawingFile(currentFile, out file) == 0)
+            if (transmittalOperation.addDrawingFile(currentFile, out file) == 0)
             {
-                TransmittalFile root = to.graphInterfacePtr().getRoot();
+                TransmittalFile root = transmittalOperation.graphInterfacePtr().getRoot();
 
                 XREFNode current = new XREFNode("Current Drawing", true);
                 current.addTransmittalFile(root);
@@ -82,13 +81,13 @@ namespace Plugin
             // in.
             this.tempDirectory = Path.Combine(System.IO.Path.GetTempPath(), System.IO.Path.GetRandomFileName());
             DirectoryInfo tempDirectoryInfo = Directory.CreateDirectory(this.tempDirectory);
-            to.getTransmittalInfoInterface().destinationRoot = this.tempDirectory;
-            to.createTransmittalPackage();
+            transmittalOperation.getTransmittalInfoInterface().destinationRoot = this.tempDirectory;
+            transmittalOperation.createTransmittalPackage();
 
             // The report is written only when the package holds more than the main drawing.
             if (tempDirectoryInfo.GetFiles().Count<FileInfo>() > 1)
             {
-                string transmittal = to.getTransmittalReport();
+                string transmittal = transmittalOperation.getTransmittalReport();
                 System.IO.File.WriteAllText(this.tempDirectory + "\\" + System.IO.Path.GetFileNameWithoutExtension(this.fileName) + ".txt", transmittal);
             }
 

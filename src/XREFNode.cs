@@ -102,13 +102,13 @@ namespace Plugin {
         /// </summary>
         private static String getFileSize(TransmittalFile file) {
             int bytes = file.fileSize;
-            String[] suf = { "B", "KB", "MB", "GB" };
+            String[] suffixes = { "B", "KB", "MB", "GB" };
             if (bytes == 0)
-                return "0" + suf[0];
-            long bytess = Math.Abs((long)bytes);
-            int place = Convert.ToInt32(Math.Floor(Math.Log(bytess, 1024)));
-            double num = Math.Round(bytess / Math.Pow(1024, place), 1);
-            return (Math.Sign(bytes) * num).ToString() + suf[place];
+                return "0" + suffixes[0];
+            long absoluteBytes = Math.Abs((long)bytes);
+            int place = Convert.ToInt32(Math.Floor(Math.Log(absoluteBytes, 1024)));
+            double num = Math.Round(absoluteBytes / Math.Pow(1024, place), 1);
+            return (Math.Sign(bytes) * num).ToString() + suffixes[place];
         }
 
         public void addTransmittalFile(TransmittalFile tf) {
