@@ -52,22 +52,22 @@ namespace Plugin
             {
                 if (extension == "folder")
                 {
-                    img.Source = ExtApp.GetIcon("ico16/folder.ico");
+                    img.Source = ExtApp.GetIcon(ExtApp.smallFolder);
                     return;
                 }
                 if (extension == "openFolder")
                 {
-                    img.Source = ExtApp.GetIcon("ico16/folder_open.ico");
+                    img.Source = ExtApp.GetIcon(ExtApp.smallOpenFolder);
                     return;
                 }
                 if (extension == "link")
                 {
-                    img.Source = ExtApp.GetIcon("ico16/link.ico");
+                    img.Source = ExtApp.GetIcon(ExtApp.smallLink);
                     return;
                 }
                 if(extension == "root")
                 {
-                    img.Source = ExtApp.GetIcon("ico16/app_icon.ico");
+                    img.Source = ExtApp.GetIcon(ExtApp.smallGarsaza);
                     return;
                 }
                 return;
