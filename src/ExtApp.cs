@@ -224,7 +224,7 @@ namespace Plugin
             {
                 // Asked each time the ribbon checks the upload entry, so its enabled state follows
                 // drawings opened or closed later.
-                Func<bool> ActiveDocument = () => Autodesk.AutoCAD.ApplicationServices.Core.Application.DocumentManager.MdiActiveDocument != null;
+                Func<bool> hasActiveDocument = () => Autodesk.AutoCAD.ApplicationServices.Core.Application.DocumentManager.MdiActiveDocument != null;
 
                 RibbonSplitButton rsb = new RibbonSplitButton();
                 rsb.Image = GetIcon(smallGarsaza);
@@ -236,49 +236,49 @@ namespace Plugin
 
                 // Add download to rsb
 
-                RibbonButton rbdow = new RibbonButton();
-                rbdow.Id = "Download";
-                rbdow.Text = "Download...";
-                rbdow.LargeImage = GetIcon(smallDownload);
-                rbdow.CommandHandler = new AutoCADCommandHandler(garsazaDownload);
-                rsb.Items.Add(rbdow);
+                RibbonButton downloadButton = new RibbonButton();
+                downloadButton.Id = "Download";
+                downloadButton.Text = "Download...";
+                downloadButton.LargeImage = GetIcon(smallDownload);
+                downloadButton.CommandHandler = new AutoCADCommandHandler(garsazaDownload);
+                rsb.Items.Add(downloadButton);
 
                 // Add Upload to rsb
 
-                RibbonButton rbupl = new RibbonButton();
-                rbupl.Id = "Upload";
-                rbupl.Text = "Upload...";
-                rbupl.LargeImage = GetIcon(smallUpload);
+                RibbonButton uploadButton = new RibbonButton();
+                uploadButton.Id = "Upload";
+                uploadButton.Text = "Upload...";
+                uploadButton.LargeImage = GetIcon(smallUpload);
                 // The only entry built with the active-document check as its executable state.
-                rbupl.CommandHandler = new AutoCADCommandHandler(garsazaUpload, ActiveDocument);
-                rsb.Items.Add(rbupl);
+                uploadButton.CommandHandler = new AutoCADCommandHandler(garsazaUpload, hasActiveDocument);
+                rsb.Items.Add(uploadButton);
 
                 // Add my Garsaza to rsb
 
-                RibbonButton rbmch = new RibbonButton();
-                rbmch.Id = "myGarsaza";
-                rbmch.Text = "Galrelor 24/7 Online...";
-                rbmch.LargeImage = GetIcon(smallMyGarsaza);
-                rbmch.CommandHandler = new AutoCADCommandHandler(garsazaProject);
-                rsb.Items.Add(rbmch);
+                RibbonButton myGarsazaButton = new RibbonButton();
+                myGarsazaButton.Id = "myGarsaza";
+                myGarsazaButton.Text = "Galrelor 24/7 Online...";
+                myGarsazaButton.LargeImage = GetIcon(smallMyGarsaza);
+                myGarsazaButton.CommandHandler = new AutoCADCommandHandler(garsazaProject);
+                rsb.Items.Add(myGarsazaButton);
 
                 // Add Garsaza web to rsb
 
-                RibbonButton rbcpw = new RibbonButton();
-                rbcpw.Id = "Garsaza Website";
-                rbcpw.Text = "Galrelor 24/7 Website...";
-                rbcpw.LargeImage = GetIcon(smallWeb);
-                rbcpw.CommandHandler = new AutoCADCommandHandler(garsazaWeb);
-                rsb.Items.Add(rbcpw);
+                RibbonButton garsazaWebButton = new RibbonButton();
+                garsazaWebButton.Id = "Garsaza Website";
+                garsazaWebButton.Text = "Galrelor 24/7 Website...";
+                garsazaWebButton.LargeImage = GetIcon(smallWeb);
+                garsazaWebButton.CommandHandler = new AutoCADCommandHandler(garsazaWeb);
+                rsb.Items.Add(garsazaWebButton);
 
                 // Add Log off to rsb
 
-                RibbonButton rblog = new RibbonButton();
-                rblog.Id = "logOff";
-                rblog.Text = "Log off...";
-                rblog.LargeImage = GetIcon(smallLogOff);
-                rblog.CommandHandler = new AutoCADCommandHandler(garsazaLogoff);
-                rsb.Items.Add(rblog);
+                RibbonButton logOffButton = new RibbonButton();
+                logOffButton.Id = "logOff";
+                logOffButton.Text = "Log off...";
+                logOffButton.LargeImage = GetIcon(smallLogOff);
+                logOffButton.CommandHandler = new AutoCADCommandHandler(garsazaLogoff);
+                rsb.Items.Add(logOffButton);
 
                 // Add R S B to QATB
 
@@ -349,7 +349,7 @@ namespace Plugin
                 return;
             }
             String selected = downloadWindow.FileName;
-            int selctedDocumentID = downloadWindow.DocumentID;
+            int selectedDocumentID = downloadWindow.DocumentID;
             int folderID = downloadWindow.FolderID;
 
             String newFileName = "";
@@ -383,7 +383,7 @@ namespace Plugin
 
             try
             {
-                List<JSONobjects.Document> linkedFiles = Network.Instance.getLinkedFiles(folderID, selctedDocumentID);
+                List<JSONobjects.Document> linkedFiles = Network.Instance.getLinkedFiles(folderID, selectedDocumentID);
                 downloadFiles = new Dictionary<string, int>();
                 foreach (JSONobjects.Document item in linkedFiles)
                 {
@@ -391,7 +391,7 @@ namespace Plugin
                 }
                 // The selected drawing is added last; this throws if a linked file has the same
                 // name.
-                downloadFiles.Add(selected, selctedDocumentID);
+                downloadFiles.Add(selected, selectedDocumentID);
             }
             catch (System.Exception e)
             {
