@@ -52,19 +52,19 @@ namespace Plugin
 		{
 			// The "dummy" item of a node whose folders could not be listed, or no selection, is no
 			// folder to list.
-			DirectoryNode ss = TreeView1.SelectedItem as DirectoryNode;
-			if (ss == null)
+			DirectoryNode selected = TreeView1.SelectedItem as DirectoryNode;
+			if (selected == null)
 				return;
 			Mouse.OverrideCursor = Cursors.Wait;
 			// Project nodes sit directly under the TreeView. Selecting one clears the file list
 			// instead of fetching files.
-			if (ss.Parent is TreeView)
+			if (selected.Parent is TreeView)
 			{
 				this.FileTreeView.Items.Clear();
 			} 
 			else
 			{
-				this.FileTreeView.getFiles(ss.ID);
+				this.FileTreeView.getFiles(selected.ID);
 				e.Handled = true;
 			}
 			Mouse.OverrideCursor = null;

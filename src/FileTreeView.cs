@@ -22,8 +22,8 @@ namespace Plugin
         /// order.
         /// </summary>
         Dictionary<string, string[]> fileTable = new Dictionary<string, string[]>();
-        TreeViewItem temp;
-        ToolTip tt = new ToolTip();
+        TreeViewItem hoveredItem;
+        ToolTip previewToolTip = new ToolTip();
 
         public void initFileTreeView(Button ok, Button garsaza)
         {
@@ -38,12 +38,12 @@ namespace Plugin
         {
             // The hovered item is kept so the async callback can check that the pointer is still
             // over it.
-            temp = (TreeViewItem)sender;
-            if (temp.IsMouseOver)
+            hoveredItem = (TreeViewItem)sender;
+            if (hoveredItem.IsMouseOver)
             {
                 // Index 2 is the DocumentID, which the preview request takes.
-                Network.Instance.getDocumentPreview(Int32.Parse(fileTable[((IconLabel)temp.Header).getText()][2]), imageCallback);
-                tt.IsOpen = false;
+                Network.Instance.getDocumentPreview(Int32.Parse(fileTable[((IconLabel)hoveredItem.Header).getText()][2]), imageCallback);
+                previewToolTip.IsOpen = false;
             }
         }
 
@@ -58,9 +58,9 @@ namespace Plugin
             {
                 // The response may arrive after the pointer has moved on; a stale preview is then
                 // dropped.
-                if (temp == null)
+                if (hoveredItem == null)
                     return;
-                if (!temp.IsMouseOver)
+                if (!hoveredItem.IsMouseOver)
                     return;
 
                 try
@@ -78,21 +78,21 @@ namespace Plugin
 
                         Image i = new Image();
                         i.Source = image;
-                        tt.Content = i;
-                        tt.IsOpen = true;
+                        previewToolTip.Content = i;
+                        previewToolTip.IsOpen = true;
                     }
                 }
                 catch(Exception)
                 {
                     // Data that cannot be decoded as an image just hides the tooltip.
-                    tt.IsOpen = false;
+                    previewToolTip.IsOpen = false;
                 }
             });
         }
 
         private void tvi_MouseLeave(object sender, MouseEventArgs e)
         {
-            tt.IsOpen = false;
+            previewToolTip.IsOpen = false;
         }
 
         private void FileTreeView_SelectedItemChanged(object sender, RoutedPropertyChangedEventArgs<object> e)

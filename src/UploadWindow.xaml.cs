@@ -130,7 +130,7 @@ namespace Plugin {
                 // Unfocus event
                 tb.LostFocus += commitFolder;
                 // Focus
-                tb.IsVisibleChanged += (senderr, ee) => { tb.Focus(); tb.SelectAll(); };
+                tb.IsVisibleChanged += (textBox, visibility) => { tb.Focus(); tb.SelectAll(); };
             }
         }
 
