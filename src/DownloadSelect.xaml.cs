@@ -21,14 +21,14 @@ namespace Plugin
         {
             InitializeComponent();
             this.fileDictionary = fileDictionary;
-            foreach (string i in fileDictionary.Keys)
+            foreach (string name in fileDictionary.Keys)
             {
                 
                 ListViewItem item = new ListViewItem();
                 CheckBox cb = new CheckBox();
                 cb.Checked += new RoutedEventHandler(countCheckBoxes);
                 cb.Unchecked += new RoutedEventHandler(countCheckBoxes);
-                cb.Content = i;
+                cb.Content = name;
                 item.Content = cb;
                 ListView.Items.Add(item);
             }
